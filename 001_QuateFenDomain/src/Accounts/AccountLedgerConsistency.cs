@@ -316,8 +316,8 @@ namespace QuateFen.Domain.Accounts
             };
             // Wallet drift or row math errors are critical; chain gaps alone are a warning.
             drifts.Severity =
-                drifts.HasWalletDrift || drifts.RowMathErrors.Count > 0 ? AccountIssueSeverity.Critical
-                : drifts.ChainGaps.Count > 0 ? AccountIssueSeverity.Warning
+                drifts.HasWalletDrift || drifts.RowMathErrors.Count > 0 ? AccountIssueSeverity.MoneyError
+                : drifts.ChainGaps.Count > 0 ? AccountIssueSeverity.ForensicOnly
                 : AccountIssueSeverity.Healthy;
             // The diagnosis is built last because it reads Severity inputs and totals already set
             // on drifts.

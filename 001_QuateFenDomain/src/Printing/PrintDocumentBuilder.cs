@@ -249,7 +249,7 @@ namespace QuateFen.Domain.Printing
                 m.Totals.Add(new PrintTotal { Key = PrintTotalKey.Summary, Label = s.Label, Value = Money(s.Amount) });
             // Text summaries always follow the numeric ones, whatever order the caller meant.
             foreach (var s in d.SummaryText)
-                m.Totals.Add(new PrintTotal { Key = PrintTotalKey.Summary, Label = s.Label, Value = s.Text ?? "" });
+                m.Totals.Add(new PrintTotal { Key = PrintTotalKey.Summary, Label = s.Label, Value = s.Value ?? "" });
             // Only the last summary row is emphasised; with no rows nothing is marked.
             if (m.Totals.Count > 0) m.Totals[m.Totals.Count - 1].Emphasis = true;
             return m;

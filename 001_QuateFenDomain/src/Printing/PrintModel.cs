@@ -92,7 +92,7 @@ namespace QuateFen.Domain.Printing
                 case ReceiptColumn.Unit: return PrintLabels.T(PrintLabel.ColUnit, Language);
                 // The Qty column switches caption by QtyCaption, so count documents get a count
                 // heading.
-                case ReceiptColumn.Qty: return PrintLabels.T(qc == QtyCaption.Count ? PrintLabel.ColCountLine : PrintLabel.ColQty, Language);
+                case ReceiptColumn.Qty: return PrintLabels.T(qc == QtyCaption.Count ? PrintLabel.ColCount : PrintLabel.ColQty, Language);
                 case ReceiptColumn.Price: return PrintLabels.T(PrintLabel.ColPrice, Language);
                 // Every column not listed, including any added later, falls back to the Total
                 // caption.

@@ -122,8 +122,8 @@ namespace QuateFen.Domain.Sync
                 {
                     // Both names are resolved at once so the mirror result is ready if the primary
                     // fails, all within the single deadline.
-                    var primary = StartProbe(resolveHost, "api.salesync.example", ct);
-                    var mirror = StartProbe(resolveHost, "salesync.example", ct);
+                    var primary = StartProbe(resolveHost, ApiHostFailoverPolicy.PrimaryHost, ct);
+                    var mirror = StartProbe(resolveHost, ApiHostFailoverPolicy.MirrorHost, ct);
                     var deadline = Task.Delay(timeoutMs, deadlineCts.Token);
 
                     await Task.WhenAny(primary, deadline).ConfigureAwait(false);

@@ -1,0 +1,11 @@
+namespace QuateFen.Domain.Data
+{
+    /// <summary>حكم الرفع الكامل للسيرفر.</summary>
+    public enum FullPushVerdict
+    {
+        Allow,
+        AllowServerEmpty,
+        RefuseLocalEmptyServerHasData,
+        RefuseLocalMuchSmaller
+    }
+}

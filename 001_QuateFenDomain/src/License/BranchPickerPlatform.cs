@@ -1,0 +1,9 @@
+namespace QuateFen.Domain.License
+{
+    /// <summary>المنصة اللي بتعرض قايمة الفروع.</summary>
+    public enum BranchPickerPlatform
+    {
+        Mobile,
+        Pc
+    }
+}

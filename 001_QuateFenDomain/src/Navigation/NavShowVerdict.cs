@@ -1,0 +1,11 @@
+namespace QuateFen.Domain.Navigation;
+
+/// <summary>نتيجة فتح شاشة من قايمة التنقل.</summary>
+public enum NavShowVerdict
+{
+    Ok,
+    ReportOnly,
+    RetryOnce,
+    Recovered,
+    GiveUp
+}

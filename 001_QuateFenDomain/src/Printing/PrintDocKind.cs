@@ -1,0 +1,12 @@
+namespace QuateFen.Domain.Printing
+{
+    /// <summary>نوع المستند المطبوع.</summary>
+    public enum PrintDocKind
+    {
+        SaleInvoice,
+        SaleReturn,
+        PurchaseInvoice,
+        StockTransfer,
+        DayBookList
+    }
+}

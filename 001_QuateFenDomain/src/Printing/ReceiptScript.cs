@@ -1,0 +1,9 @@
+namespace QuateFen.Domain.Printing
+{
+    /// <summary>اتجاه كتابة النص في الإيصال.</summary>
+    public enum ReceiptScript
+    {
+        Latin,
+        Arabic
+    }
+}

@@ -1,0 +1,10 @@
+namespace QuateFen.Domain.Sales
+{
+    /// <summary>نوع سطر السلة.</summary>
+    public enum CartLineKind
+    {
+        Normal,
+        SoldUnit,
+        RetailPiece
+    }
+}

@@ -1,0 +1,12 @@
+namespace QuateFen.Domain.Sales
+{
+    /// <summary>قرار تحديث تكلفة الصنف.</summary>
+    public enum CostRefreshAction
+    {
+        SkipNotTracked,
+        SkipEntityState,
+        SkipPendingEdit,
+        AlreadyFresh,
+        Refresh
+    }
+}

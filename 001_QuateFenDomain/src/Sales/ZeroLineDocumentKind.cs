@@ -1,0 +1,9 @@
+namespace QuateFen.Domain.Sales
+{
+    /// <summary>نوع المستند اللي فيه السطر الصفري.</summary>
+    public enum ZeroLineDocumentKind
+    {
+        Sales,
+        Purchases
+    }
+}

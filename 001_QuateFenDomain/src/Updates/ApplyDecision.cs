@@ -1,0 +1,12 @@
+namespace QuateFen.Domain.Updates
+{
+    /// <summary>قرار تركيب التحديث المجهّز.</summary>
+    public enum ApplyDecision
+    {
+        Apply,
+        NoStaged,
+        Stale,
+        WrongInstall,
+        GiveUp
+    }
+}
