@@ -242,7 +242,7 @@ public sealed class MobileTests
         Assert.EndsWith("\r\n", script);
         Assert.DoesNotContain("\n", script.Replace("\r\n", ""));
         Assert.Contains("echo OK 1.3.0", script);
-        Assert.NotEqual("a&b", UpdaterScriptBuilder.EscapeBatch("a&b"));
+        Assert.Equal("50%%", UpdaterScriptBuilder.EscapeBatch("50%"));
         var unsafeVersion = Input();
         unsafeVersion.Version = "1.3.0 ; del";
         Assert.Contains("echo OK unknown", UpdaterScriptBuilder.Build(unsafeVersion));
