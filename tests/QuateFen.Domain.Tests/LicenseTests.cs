@@ -211,7 +211,7 @@ public sealed class LicenseTests
         Assert.True(LicenseCacheMac.VerifyAny(key, "full", end, false, "Shop", checkedAt, "[]", "كامل", "active", 1, "v3", mac));
         Assert.False(LicenseCacheMac.VerifyAny(key, "full", end, false, "Shop", checkedAt, "[]", "كامل", "stopped", 1, "v3", mac));
         Assert.False(LicenseCacheMac.VerifyAny(key, "full", end + 1, false, "Shop", checkedAt, "[]", "كامل", "active", 1, "v3", mac));
-        Assert.Contains("|stopped|", LicenseCacheMac.BuildCanonicalV2("full", end, false, "Shop", checkedAt, "[]", "كامل", "stopped", 1, "v3").Replace('\u001f', '|').Replace('\n', '|'));
+        Assert.EndsWith("\u001fstopped\u001f1\u001fv3", LicenseCacheMac.BuildCanonicalV2("full", end, false, "Shop", checkedAt, "[]", "كامل", "stopped", 1, "v3"));
 
         string v1 = LicenseCacheMac.Compute(key, "full", end, false, "Shop", checkedAt, "[]");
         Assert.True(LicenseCacheMac.Verify(key, "full", end, false, "Shop", checkedAt, "[]", v1));

@@ -79,7 +79,8 @@ public sealed class SalesTests
         Assert.Equal(UnitTier.Small, CartLineEditPolicy.TierOf(t, "علبة"));
         Assert.Equal(6m, CartLineEditPolicy.ShownQty(t, line));
         Assert.Equal(12m, CartLineEditPolicy.UnitsPerBig(t, UnitTier.Small));
-        Assert.Equal(2.5m, CartLineEditPolicy.PricesFor(CartPriceMode.QuantityOnly, 30m, 0m, 2.5m).RetailPrice == 0m ? 2.5m : -1m);
+        Assert.Equal((30m, 0m, 2.5m), CartLineEditPolicy.PricesFor(CartPriceMode.Priced, 30m, 0m, 2.5m));
+        Assert.Equal((0m, 0m, 0m), CartLineEditPolicy.PricesFor(CartPriceMode.QuantityOnly, 30m, 0m, 2.5m));
         var step = CartLineEditPolicy.Step(t, CartPriceMode.Priced, line, 1);
         Assert.True(step.SmallerUnit);
         Assert.Equal(7m / 12m, step.Result.AmountBig, 10);
@@ -241,7 +242,7 @@ public sealed class SalesTests
     public void ScreenAppearancePolicy_ResolvesStoredSettings()
     {
         Assert.Equal(120, ScreenAppearancePolicy.MaxScaleFor(1000, 1300));
-        Assert.Equal(120, ScreenAppearancePolicy.ClampScale(115, 140) == 120 ? 120 : ScreenAppearancePolicy.ClampScale(115, 120));
+        Assert.Equal(120, ScreenAppearancePolicy.ClampScale(115, 140));
         Assert.Equal(new[] { 90, 100, 110, 120 }, ScreenAppearancePolicy.Steps(120));
         Assert.Equal("SkyBlue", ScreenAppearancePolicy.ToStored(ScreenAccent.SkyBlue));
         Assert.Equal(ScreenAccent.SkyBlue, ScreenAppearancePolicy.ResolveAccent(ScreenAppearancePolicy.ToStored(ScreenAccent.SkyBlue)));
