@@ -314,7 +314,7 @@ namespace QuateFen.Domain.Accounts
                     CarriesBalance(x) && !IsRowMathVerifiable(isSupplier, x.TypeSand, x.Description)),
                 UnverifiedTypes = unverifiedTypes
             };
-            // Wallet drift or row math errors are critical; chain gaps alone are a warning.
+            // Wallet drift or row math errors are a money error; chain gaps alone are forensic only.
             drifts.Severity =
                 drifts.HasWalletDrift || drifts.RowMathErrors.Count > 0 ? AccountIssueSeverity.MoneyError
                 : drifts.ChainGaps.Count > 0 ? AccountIssueSeverity.ForensicOnly
