@@ -100,8 +100,9 @@ public sealed class MatrixCryptoTests : IDisposable
         Assert.Contains("\"bills\":4,\"products\":1,\"customers\":1,\"daftar\":0", r.Out);
 
         string enc = Encrypted("db.enc", 5, "k");
-        Assert.Contains("\"readable\":true,\"integrity\":true", Run("k\n", "shape", enc).Out);
-        Assert.Contains("\"bills\":5", Run("k\n", "shape", enc).Out);
+        string encShape = Run("k\n", "shape", enc).Out;
+        Assert.Contains("\"readable\":true,\"integrity\":true", encShape);
+        Assert.Contains("\"bills\":5", encShape);
         Assert.Contains("\"readable\":false", Run("other\n", "shape", enc).Out);
     }
 

@@ -224,7 +224,8 @@ public sealed class PrintingTests
         Assert.Equal((20f, 40f), ReceiptLayout.LogoSize(100, 200, 60, 100, 40));
         Assert.Equal((0f, 0f), ReceiptLayout.LogoSize(0, 100, 60, 50));
         var tiny = ReceiptLayout.LogoSize(200, 100, 60, 0);
-        Assert.Equal((0.6f, 0.3f), (tiny.W, tiny.H), new ToleranceComparer());
+        Assert.Equal(0.6f, tiny.W, 3);
+        Assert.Equal(0.3f, tiny.H, 3);
 
         ReceiptInfoCell C(string label, string value, bool wide = false) { return new ReceiptInfoCell { Label = label, Value = value, Wide = wide }; }
         var cells = new[] { C("a", "1"), C("b", " "), C("c", "3", true), C("d", "4"), C("e", "5"), C("f", "6") };
@@ -234,12 +235,6 @@ public sealed class PrintingTests
 
         Assert.Equal(new[] { "0 1", "2", "3", "4" }, ReceiptLayout.Paginate(new[] { 40f, 40f, 40f, 200f, 10f }, 100, 150).Select(p => string.Join(" ", p)));
         Assert.Empty(Assert.Single(ReceiptLayout.Paginate(new float[0], 100, 150)));
-    }
-
-    private sealed class ToleranceComparer : IEqualityComparer<(float, float)>
-    {
-        public bool Equals((float, float) a, (float, float) b) { return Math.Abs(a.Item1 - b.Item1) < 0.001f && Math.Abs(a.Item2 - b.Item2) < 0.001f; }
-        public int GetHashCode((float, float) v) { return 0; }
     }
 
     [Fact]

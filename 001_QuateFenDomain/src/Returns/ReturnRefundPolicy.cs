@@ -9,7 +9,8 @@ namespace QuateFen.Domain.Returns
         /// </summary>
         public static bool IsWalletRefund(string typeSand, string description)
         {
-            if (typeSand != "صرف مرتجع مبيعات" && typeSand != "صرف مرتجع مشتريات") return false;
+            if (typeSand != Journal.JournalEntryClassifier.SALES_RETURN_DISBURSE
+                && typeSand != Journal.JournalEntryClassifier.PURCHASE_RETURN_DISBURSE) return false;
             return description != null && description.Contains("محفظة");
         }
     }
