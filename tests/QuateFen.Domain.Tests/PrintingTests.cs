@@ -40,6 +40,10 @@ public sealed class PrintingTests
         Assert.DoesNotContain(PrintDocumentBuilder.Sale(blank, ReceiptLanguage.English).Fields, f => f.Field == ReceiptField.CustomerCode);
         blank.CustomerCode = " C7 ";
         Assert.Equal("C7", PrintDocumentBuilder.Sale(blank, ReceiptLanguage.English).Fields.Single(f => f.Field == ReceiptField.CustomerCode).Value);
+
+        var cheque = PrintDocumentBuilder.Sale(new SaleDocInput { IsCheck = true, Net = 70m, Paid = 70m }, ReceiptLanguage.English);
+        Assert.Equal(("Cheque Sales Invoice", true), (cheque.Title, cheque.ShowBalanceBox));
+        Assert.False(PrintDocumentBuilder.Sale(new SaleDocInput { Net = 70m, Paid = 70m }, ReceiptLanguage.English).ShowBalanceBox);
     }
 
     [Fact]
@@ -310,7 +314,7 @@ public sealed class PrintingTests
         Assert.Equal(PlausibilityVerdict.RefuseShrunk, WorkingCopyPlausibility.Compare(Cand(50, 299), baseline));
         Assert.True(WorkingCopyPlausibility.IsRefusal(PlausibilityVerdict.RefuseShrunk));
         Assert.Equal(PlausibilityVerdict.RefuseEmptyAgainstNonEmpty, WorkingCopyPlausibility.Compare(Cand(0, 300), baseline));
-        Assert.NotEqual("", WorkingCopyPlausibility.Explain(PlausibilityVerdict.RefuseShrunk, Cand(49, 300), baseline));
+        Assert.Equal("النسخة الواردة انكمشت أكتر من الحد (فواتير 49 مقابل 100 · صفحات 300 مقابل 1000) — اترفضت.", WorkingCopyPlausibility.Explain(PlausibilityVerdict.RefuseShrunk, Cand(49, 300), baseline));
         Assert.Equal(PlausibilityVerdict.RefuseCorrupt, WorkingCopyPlausibility.Compare(null, baseline));
         Assert.Equal(PlausibilityVerdict.AcceptNoBaseline, WorkingCopyPlausibility.Compare(Cand(1, 1), null));
     }

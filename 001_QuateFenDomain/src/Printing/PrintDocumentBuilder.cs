@@ -100,7 +100,7 @@ namespace QuateFen.Domain.Printing
             var wafter = d.WalletAfter ?? (d.WalletBefore - remaining);
             // A cash sale with no prior balance and nothing left to pay hides the box; credit and
             // cheque sales always show it.
-            m.ShowBalanceBox = !d.IsCash || d.WalletBefore != 0m || remaining != 0m;
+            m.ShowBalanceBox = d.IsCheck || !d.IsCash || d.WalletBefore != 0m || remaining != 0m;
             m.Paid = Money(d.Paid);
             m.Remaining = Money(remaining);
             m.PreviousBalance = Money(Math.Abs(d.WalletBefore));
