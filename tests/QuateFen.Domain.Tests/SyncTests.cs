@@ -75,8 +75,14 @@ public sealed class SyncTests
             if (url.StartsWith(ApiHostFailoverPolicy.PrimaryBase)) throw new TimeoutException();
             return Task.FromResult("from " + url);
         };
-        string r = await ApiHostFailoverRunner.SendAsync("https://api.torvirel.net/v1/x", attempt, Classify, (h, ct) => Task.FromResult(true), state);
+        var logged = new List<string>();
+        string r = await ApiHostFailoverRunner.SendAsync("https://api.torvirel.net/v1/x", attempt, Classify, (h, ct) => Task.FromResult(true), state, log: logged.Add);
         Assert.Equal("from https://torvirel.net/api/v1/x", r);
+        Assert.Equal(new[]
+        {
+            "[ع-292] host=https://api.torvirel.net failed kind=Timeout -> trying mirror https://torvirel.net/api",
+            "[ع-292] المزامنة نجحت عبر المضيف البديل — succeeded via mirror host=https://torvirel.net/api (primary kind=Timeout) -> mirror preferred for 600s"
+        }, logged);
         Assert.Equal(ApiHostRoute.MirrorFirst, state.Decide());
 
         tried.Clear();
@@ -108,7 +114,9 @@ public sealed class SyncTests
         Assert.Equal(ApiHostRoute.PrimaryFirst, both.Decide());
 
         var mirrorOnly = new ApiHostFailoverState(() => 0);
-        Assert.Equal("https://torvirel.net/api/v1/x", await ApiHostFailoverRunner.SendAsync("https://api.torvirel.net/v1/x", attempt, Classify, PrimaryAnswers(false), mirrorOnly));
+        var logged = new List<string>();
+        Assert.Equal("https://torvirel.net/api/v1/x", await ApiHostFailoverRunner.SendAsync("https://api.torvirel.net/v1/x", attempt, Classify, PrimaryAnswers(false), mirrorOnly, log: logged.Add));
+        Assert.Equal(new[] { "[ع-292] probe primary=api.torvirel.net ok=false mirror=torvirel.net ok=true reason=does-not-resolve -> mirror preferred for 600s" }, logged);
         Assert.Contains(ApiHostFailoverPolicy.MirrorHost, asked);
         Assert.Equal(ApiHostRoute.MirrorFirst, mirrorOnly.Decide());
     }

@@ -67,8 +67,8 @@ namespace QuateFen.Domain.Sync
                 // the one surfaced, with its original stack.
                 firstFailure = ExceptionDispatchInfo.Capture(ex);
                 Log(log, mirrorFirst
-                    ? "[ع-292] host=https://salesync.example/api failed kind=" + firstKind + " -> trying primary https://api.salesync.example"
-                    : "[ع-292] host=https://api.salesync.example failed kind=" + firstKind + " -> trying mirror https://salesync.example/api");
+                    ? "[ع-292] host=" + ApiHostFailoverPolicy.MirrorBase + " failed kind=" + firstKind + " -> trying primary " + ApiHostFailoverPolicy.PrimaryBase
+                    : "[ع-292] host=" + ApiHostFailoverPolicy.PrimaryBase + " failed kind=" + firstKind + " -> trying mirror " + ApiHostFailoverPolicy.MirrorBase);
             }
 
             try
@@ -77,11 +77,11 @@ namespace QuateFen.Domain.Sync
                 if (mirrorFirst)
                 {
                     state.MarkPrimaryGood();
-                    Log(log, "[ع-292] primary reachable again host=https://api.salesync.example -> mirror no longer preferred");
+                    Log(log, "[ع-292] primary reachable again host=" + ApiHostFailoverPolicy.PrimaryBase + " -> mirror no longer preferred");
                 }
                 else if (state.MarkPrimaryBadMirrorOk())
                 {
-                    Log(log, "[ع-292] المزامنة نجحت عبر المضيف البديل — succeeded via mirror host=https://salesync.example/api (primary kind="
+                    Log(log, "[ع-292] المزامنة نجحت عبر المضيف البديل — succeeded via mirror host=" + ApiHostFailoverPolicy.MirrorBase + " (primary kind="
                         + firstKind + ") -> mirror preferred for 600s");
                 }
                 return result;
@@ -150,13 +150,13 @@ namespace QuateFen.Domain.Sync
                     if (mirrorOk)
                     {
                         state.MarkPrimaryBadMirrorOk();
-                        Log(log, "[ع-292] probe primary=api.salesync.example ok=false mirror=salesync.example ok=true reason="
+                        Log(log, "[ع-292] probe primary=" + ApiHostFailoverPolicy.PrimaryHost + " ok=false mirror=" + ApiHostFailoverPolicy.MirrorHost + " ok=true reason="
                             + why + " -> mirror preferred for 600s");
                         return ApiHostRoute.MirrorFirst;
                     }
 
                     state.MarkBothFailed();
-                    Log(log, "[ع-292] probe primary=api.salesync.example ok=false mirror=salesync.example ok=false reason="
+                    Log(log, "[ع-292] probe primary=" + ApiHostFailoverPolicy.PrimaryHost + " ok=false mirror=" + ApiHostFailoverPolicy.MirrorHost + " ok=false reason="
                         + why + " -> offline-like: primary first, no mirror memory");
                     return ApiHostRoute.PrimaryFirst;
                 }
