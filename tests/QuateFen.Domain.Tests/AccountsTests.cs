@@ -115,7 +115,7 @@ public sealed class AccountsTests
         Assert.True(PartyIdentityResolver.Decide(id, 3, false));
         Assert.False(PartyIdentityResolver.Decide(id, 4, false));
         Assert.False(PartyIdentityResolver.Decide(id, 8, true));
-        Assert.NotEqual("", PartyIdentityResolver.SideLabel(PartySide.Customer));
+        Assert.Equal("عميل", PartyIdentityResolver.SideLabel(PartySide.Customer));
 
         var unknown = PartyIdentityResolver.Resolve(Sale, 10, "", "1001", "Ali", null);
         Assert.Equal((PartySide.Unknown, "مفيش خرائط"), (unknown.Side, unknown.Basis));

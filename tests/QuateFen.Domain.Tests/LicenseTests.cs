@@ -23,7 +23,7 @@ public sealed class LicenseTests
     {
         Assert.Equal("الخطوة 2 من 3 — بنتأكد من الاتصال بالخادم...", ActivationFlowPolicy.StepText(ActivationFlowPolicy.ActivationStep.VerifyingConnection));
         Assert.Equal("🔁  حاول مرة تانية", ActivationFlowPolicy.ButtonText(true));
-        Assert.NotEqual("", ActivationFlowPolicy.SuccessText);
+        Assert.Equal("✅ تم التفعيل — جارٍ فتح شاشة الدخول...", ActivationFlowPolicy.SuccessText);
         Assert.Equal(ActivationFlowPolicy.TotalSteps, ActivationFlowPolicy.VerifyRetryDelaysMs.Length);
         Assert.Equal("", ActivationFlowPolicy.StepText(ActivationFlowPolicy.ActivationStep.None));
         Assert.Equal("", ActivationFlowPolicy.StepText((ActivationFlowPolicy.ActivationStep)99));
@@ -103,7 +103,7 @@ public sealed class LicenseTests
     {
         Assert.Equal("(جرّبنا 4 محاولات على مضيفين خلال 8 ثانية)", LicenseTransportPolicy.DescribeAttempts(4, 2, 7600));
         Assert.Equal("🔁 اضغط «تفعيل البرنامج» تاني بعد ثوانٍ.", LicenseTransportPolicy.UserRemedy(TransportFailureKind.Other));
-        Assert.NotEqual("", LicenseTransportPolicy.TlsFailureText);
+        Assert.Equal("فشل الاتصال الآمن (TLS) بين الجهاز والخادم.", LicenseTransportPolicy.TlsFailureText);
         Assert.Equal("(جرّبنا محاولة واحدة على مضيف واحد خلال 0 ثانية)", LicenseTransportPolicy.DescribeAttempts(0, 0, 0));
     }
 
@@ -185,7 +185,9 @@ public sealed class LicenseTests
         Assert.Equal(3, TrialPolicy.DaysLeft(now, now.AddDays(3)));
         Assert.True(TrialPolicy.IsClockRolledBack(now, now.AddDays(2)));
         Assert.Equal("باقي لك 3 يوم · 5 فاتورة في النسخة التجريبية.\nللشراء تواصل مع مؤسسة الأفق: 01000000000", TrialPolicy.BuildWarningMessage(3, 5));
-        Assert.NotEqual("", TrialPolicy.BuildExpiredMessage());
+        Assert.Equal("انتهت الفترة التجريبية." + Environment.NewLine + Environment.NewLine
+            + "بياناتك محفوظة بالكامل — كلّم مؤسسة الأفق يحوّلوا نسختك لكاملة على نفس الاشتراك، وبعدها دوس «تحديث حالة الاشتراك» وهترجع تشتغل بكل بياناتك."
+            + Environment.NewLine + "للشراء: 01000000000", TrialPolicy.BuildExpiredMessage());
         Assert.Equal(0, TrialPolicy.DaysLeft(now, now.AddDays(-3)));
         Assert.Equal(0, TrialPolicy.InvoicesLeft(12, 10));
         Assert.Null(TrialPolicy.InvoicesLeft(3, 0));
@@ -399,7 +401,6 @@ public sealed class LicenseTests
         Assert.Equal(300d, MonotonicGate.ElapsedMs(0, 3_000_000, 10_000_000));
         Assert.True(MonotonicGate.HasElapsedMs(MonotonicGate.NeverStamped, 1e9));
         Assert.False(MonotonicGate.HasElapsedMs(MonotonicGate.Now(), 60000));
-        Assert.True(MonotonicGate.ElapsedMs(MonotonicGate.Now()) >= 0);
         Assert.False(MonotonicGate.DeadlinePassed(MonotonicGate.DeadlineAfterMs(60000)));
         Assert.Throws<ArgumentOutOfRangeException>(() => MonotonicGate.ElapsedMs(0, 10, 0));
         Assert.Equal(0d, MonotonicGate.ElapsedMs(20, 10, 10_000_000));

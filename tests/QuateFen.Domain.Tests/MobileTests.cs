@@ -34,7 +34,7 @@ public sealed class MobileTests
         Assert.Equal(ThemeMode.Dark, MobileThemePolicy.ResolveMode(" DARK "));
         Assert.Equal(ThemeMode.Light, MobileThemePolicy.ResolveMode(MobileThemePolicy.ToStored(ThemeMode.Light)));
         Assert.Equal("system", MobileThemePolicy.ToStored(ThemeMode.System));
-        Assert.NotEqual("", MobileThemePolicy.ModeLabel(ThemeMode.Dark));
+        Assert.Equal("🌙 غامق", MobileThemePolicy.ModeLabel(ThemeMode.Dark));
         Assert.Equal("برتقالي", MobileThemePolicy.AccentName("Orange"));
         Assert.Equal("الحالي: 🌙 غامق · برتقالي · 🌲 غابة (أخضر)", MobileThemePolicy.Describe(ThemeMode.Dark, "Orange", "forest"));
         Assert.Equal(ThemeMode.System, MobileThemePolicy.ResolveMode(null));

@@ -53,7 +53,7 @@ public sealed class SalesTests
         Assert.Equal((false, -10m), (shortBy.IsValid, shortBy.Difference));
         Assert.Equal("⚠️ ناقص 10 ج  (المجموع 90 / الإجمالي 100)", SplitPaymentPolicy.StatusText(100m, 60m, 30m));
         Assert.True(SplitPaymentPolicy.EvaluateWithDeposit(1000m, 300m, 400m, 300m).IsValid);
-        Assert.NotEqual("", SplitPaymentPolicy.StatusTextWithDeposit(1000m, 300m, 400m, 300m));
+        Assert.Equal("✅ المجموع 700 = الباقي بعد الدفعة المبدئية", SplitPaymentPolicy.StatusTextWithDeposit(1000m, 300m, 400m, 300m));
         Assert.Equal(700m, SplitPaymentPolicy.CashPaymentAmount(400m, 300m));
         Assert.Equal(700m, SplitPaymentPolicy.SaleLedgerPaid(1000m, 300m));
         var oneSided = SplitPaymentPolicy.Evaluate(100m, 100m, 0m);
@@ -102,7 +102,7 @@ public sealed class SalesTests
         Assert.Equal((0.5m, 6m, 30m), (fromTotal.AmountBig, fromTotal.SoldQty, fromTotal.LinePricePerBig));
         Assert.True(CartUnitPolicy.IsRetailSale(true, 12m, 2.5m));
         Assert.Equal(30m, CartUnitPolicy.SmallPricePerBig(2.5m, 12m, 36m));
-        Assert.NotNull(CartUnitPolicy.ValidateCount(0m));
+        Assert.Equal(CartUnitPolicy.CountRefusal, CartUnitPolicy.ValidateCount(0m));
         Assert.Null(CartUnitPolicy.QtyFromTotal(0m, true, TwoTier(), 2.5m, 36m));
         Assert.Throws<ArgumentNullException>(() => CartUnitPolicy.SellInUnit(null, UnitTier.Mid, 5m, 1200m, 0m, 6m, 1200m));
     }
@@ -112,7 +112,7 @@ public sealed class SalesTests
     {
         var t = TwoTier();
         Assert.Equal("بيع بالعلبة", UnitCountDialogText.Title("علبة"));
-        Assert.NotEqual("", UnitCountDialogText.CountLabel("علبة"));
+        Assert.Equal("العدد (علبة) :", UnitCountDialogText.CountLabel(" علبة "));
         Assert.Equal("سعر العلبة 2.5 ج  ·  كرتونة = 12 علبة  ·  المتاح حوالي 3 علبة", UnitCountDialogText.Info("علبة", 2.5m, t, 3.8m));
         Assert.Equal("الإجمالي = 2.5 × 40 = 100.00 ج", UnitCountDialogText.Total(2.5m, 40m));
         Assert.Equal("2.5", UnitCountDialogText.Normalize("٢٫٥"));
@@ -211,7 +211,7 @@ public sealed class SalesTests
         Assert.Equal("باكت", packs.NameOf(UnitTier.Mid));
         Assert.Equal(60m, UnitTierPolicy.DeriveMidPrice(1200m, 20m));
         Assert.Equal(240m, UnitTierPolicy.TotalSmallInBig(20m, 12m));
-        Assert.NotEqual("", UnitTierPolicy.Definite("علبة"));
+        Assert.Equal("العلبة", UnitTierPolicy.Definite("علبة"));
         Assert.Contains("علبة", UnitTierPolicy.SellLabel("علبة"));
 
         var odd = UnitTierPolicy.Resolve(" ", "باكت", "علبة", 240m, 7m);
@@ -272,7 +272,7 @@ public sealed class SalesTests
         Assert.Equal(ItemFormLayout.Cards, ItemFormLayoutPolicy.Resolve(2));
         Assert.Equal(2, ItemFormLayoutPolicy.ToStored(ItemFormLayout.Cards));
         Assert.Equal(ItemFormLayout.Ordered, ItemFormLayoutPolicy.Resolve(ItemFormLayoutPolicy.ToStored(ItemFormLayout.Ordered)));
-        Assert.NotEqual("", ItemFormLayoutPolicy.DisplayName(ItemFormLayout.Cards));
+        Assert.Equal("شكل الكروت", ItemFormLayoutPolicy.DisplayName(ItemFormLayout.Cards));
         Assert.Equal(ItemFormLayout.Classic, ItemFormLayoutPolicy.Resolve(null));
         Assert.Equal(ItemFormLayout.Classic, ItemFormLayoutPolicy.Resolve(7));
     }
@@ -423,9 +423,9 @@ public sealed class SalesTests
         Assert.StartsWith("✅", lines[1]);
         Assert.StartsWith("⏳", lines[2]);
         Assert.Equal(15, LoginProvisioningPolicy.PollIntervalSeconds(200));
-        Assert.NotEqual("", LoginProvisioningPolicy.Headline(30));
-        Assert.NotNull(LoginProvisioningPolicy.EtaText(30));
-        Assert.True(LoginProvisioningPolicy.Stage(200) >= LoginProvisioningPolicy.Stage(30));
+        Assert.Equal("بنجهّز حسابك ✨", LoginProvisioningPolicy.Headline(30));
+        Assert.Equal("عادةً بتخلص في أقل من دقيقتين — سيب الشاشة مفتوحة وهتكمّل لوحدها.", LoginProvisioningPolicy.EtaText(30));
+        Assert.Equal((3, 2), (LoginProvisioningPolicy.Stage(200), LoginProvisioningPolicy.Stage(30)));
         Assert.True(LoginProvisioningPolicy.ShowUsersFromDesktopNote(true, false));
         Assert.Equal("00:00", LoginProvisioningPolicy.ElapsedText(-5));
     }
