@@ -197,6 +197,9 @@ public sealed class AccountsTests
         var instDecision = DocumentVoidPolicy.EvaluateVoid(inst);
         Assert.Equal("installment_collected", instDecision.Code);
         Assert.Contains("(2)", instDecision.Message);
+        var mobile = Ok();
+        mobile.IsMobileOrigin = true;
+        Assert.Equal((false, "mobile_origin"), (DocumentVoidPolicy.EvaluateVoid(mobile).Allowed, DocumentVoidPolicy.EvaluateVoid(mobile).Code));
         Assert.False(DocumentVoidPolicy.EvaluateVoid(new VoidCandidate { Kind = VoidDocumentKind.Sale, ShiftOpen = true, JournalRowsLocated = true }).Allowed);
         Assert.Equal((false, "invalid"), (DocumentVoidPolicy.EvaluateVoid(null).Allowed, DocumentVoidPolicy.EvaluateVoid(null).Code));
     }

@@ -49,7 +49,7 @@ public sealed class JournalTests
             null,
         };
         var r = DayBookFigures.Compute(rows, 25m, 15m);
-        Assert.Equal((850m, 70m, 780m, 170m, 160m), (r.CostOfSales, r.CostOfReturns, r.NetCogs, r.ItemsProfit, r.NetProfit));
+        Assert.Equal((850m, 70m, 780m, 170m, 130m), (r.CostOfSales, r.CostOfReturns, r.NetCogs, r.ItemsProfit, r.NetProfit));
         var w = DayBookFigures.Window(new DateTime(2025, 3, 5, 14, 0, 0), new DateTime(2025, 3, 3, 9, 0, 0));
         Assert.Equal(D(2025, 3, 3), w.From);
         Assert.Equal(D(2025, 3, 6).AddTicks(-1), w.To);
@@ -205,6 +205,8 @@ public sealed class JournalTests
         Assert.True(StatementBalanceBuilder.IsStamped(500m, 600m, 100m));
         Assert.Equal(100m, r.MovementOf(2));
         Assert.Equal(0m, r.MovementOf(99));
+        var february = StatementBalanceBuilder.Build(rows, 600m, D(2024, 1, 1), D(2024, 2, 29));
+        Assert.Equal((600m, 650m), (february.FinalBalance, february.ClosingBalance));
 
         var none = StatementBalanceBuilder.Build(null, 600m, D(2024, 1, 1), D(2024, 12, 31));
         Assert.Equal((600m, 600m, 600m), (none.OpeningBalance, none.ClosingBalance, none.FinalBalance));

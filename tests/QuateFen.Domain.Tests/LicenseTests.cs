@@ -363,6 +363,7 @@ public sealed class LicenseTests
 
         Assert.Contains("الاتصال اتقفل قبل أي رد", Assert.Throws<InvalidDataException>(() => Http11ResponseReader.Read(Wire(""), 1000)).Message);
         Assert.Contains("الرد أكبر من الحد المسموح", Assert.Throws<InvalidDataException>(() => Http11ResponseReader.Read(Wire("HTTP/1.1 200 OK\r\nContent-Length: 2000\r\n\r\n"), 1000)).Message);
+        Assert.Contains("الرد أكبر من الحد المسموح", Assert.Throws<InvalidDataException>(() => Http11ResponseReader.Read(Wire("HTTP/1.1 200 OK\r\nTransfer-Encoding: chunked\r\n\r\n1\r\na\r\n7fffffffffffffff\r\n"), 1000)).Message);
         Assert.Contains("الرد اتقطع قبل ما يكمل (2 من 5)", Assert.Throws<InvalidDataException>(() => Http11ResponseReader.Read(Wire("HTTP/1.1 200 OK\r\nContent-Length: 5\r\n\r\nhe"), 1000)).Message);
     }
 

@@ -80,7 +80,7 @@ public sealed class MobileTests
     public void SwitchSafetyPolicy_WarnsAboutUnsentWork()
     {
         var statuses = new[] { "pending", " Sent ", "synced", null, "FAILED" };
-        Assert.Equal(3, SwitchSafetyPolicy.CountUnsent(statuses));
+        Assert.Equal(2, SwitchSafetyPolicy.CountUnsent(statuses));
         var w = SwitchSafetyPolicy.Evaluate(3, "A", "B");
         Assert.Equal((3, true), (w.Unsent, w.NeedsWarning));
         Assert.StartsWith("فيه 3 عملية", w.Message);

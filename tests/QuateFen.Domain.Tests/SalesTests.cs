@@ -208,6 +208,7 @@ public sealed class SalesTests
         Assert.Equal(new[] { UnitTier.Small, UnitTier.Mid, UnitTier.Big }, UnitTierPolicy.MenuEntries(t).Select(e => e.Tier));
         var packs = UnitTierPolicy.Resolve("كرتونة", "باكت", "علبة", 240m, 20m);
         Assert.Equal(24m, UnitTierPolicy.SmallCountOf(packs, "باكت", 2m, 0m));
+        Assert.Equal(20m, UnitTierPolicy.SmallCountOf(UnitTierPolicy.Resolve("علبة", null, "علبة", 10m, 0m), "علبة", 2m, 2m));
         Assert.Equal("باكت", packs.NameOf(UnitTier.Mid));
         Assert.Equal(60m, UnitTierPolicy.DeriveMidPrice(1200m, 20m));
         Assert.Equal(240m, UnitTierPolicy.TotalSmallInBig(20m, 12m));

@@ -103,6 +103,8 @@ namespace QuateFen.Domain.Documents
                 return No("loan_installment", "ده قسط قرض — إلغاؤه لسه مش متاح في النسخة دي.");
             if (c.IsSalaryAdvanceExpense)
                 return No("salary_advance", "دي سلفة موظف — إلغاؤها لسه مش متاح في النسخة دي.");
+            if (c.IsMobileOrigin)
+                return No("mobile_origin", "المستند ده اتعمل من الموبايل — إلغاؤه" + NotInThisVersion);
             return Yes();
         }
 

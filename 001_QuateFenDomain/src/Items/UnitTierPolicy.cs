@@ -82,8 +82,10 @@ namespace QuateFen.Domain.Items
             if (unit.Length > 0 && soldQty > 0m)
             {
                 // Unit names are matched ordinally after trimming only the sold unit, so a name
-                // spelled differently falls through to the big-unit conversion.
-                if (t.HasSmall && string.Equals(unit, t.SmallName, StringComparison.Ordinal))
+                // spelled differently, or a small unit named like the big one, falls through to
+                // the big-unit conversion.
+                if (t.HasSmall && string.Equals(unit, t.SmallName, StringComparison.Ordinal)
+                    && !string.Equals(unit, t.BigName, StringComparison.Ordinal))
                 {
                     return soldQty;
                 }

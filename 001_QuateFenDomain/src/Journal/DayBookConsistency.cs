@@ -348,7 +348,7 @@ namespace QuateFen.Domain.Journal
             r.NetCogs = r.CostOfSales - r.CostOfReturns;
             r.ItemsProfit = r.SalesProfit - r.ReturnsProfit;
             r.NetProfit = r.ItemsProfit + r.ContractingProfit + r.ShippingProfit
-                        - r.Expenses + r.Depreciation - r.ScrapLoss;
+                        - r.Expenses - r.Depreciation - r.ScrapLoss;
             return r;
         }
     }

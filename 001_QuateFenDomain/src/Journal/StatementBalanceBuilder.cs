@@ -174,7 +174,7 @@ namespace QuateFen.Domain.Journal
             // e.g. closing 500, wallet 450 gives 50.
             decimal effective = walletBehind ? closing : wallet;
             decimal pendingShift = effective - wallet;
-            return new Result(before, after, openingBal, finalBal, closing,
+            return new Result(before, after, openingBal, closing, finalBal,
                 usedStored: firstStampedIdx >= 0, walletBehind: walletBehind,
                 effective: effective, shift: pendingShift);
         }

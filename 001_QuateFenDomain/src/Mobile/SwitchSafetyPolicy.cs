@@ -24,11 +24,11 @@ namespace QuateFen.Domain.Mobile
     public static class SwitchSafetyPolicy
     {
         /// <summary>
-        /// "sent" counts as unsent here, so rows marked sent still trigger the warning.
+        /// "sent" means the row reached the server, so it is not counted here.
         /// </summary>
         private static readonly HashSet<string> UnsentStatuses = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
         {
-            "pending", "pending_manual", "sending", "failed", "sent"
+            "pending", "pending_manual", "sending", "failed"
         };
 
         /// <summary>Count of statuses that are in the unsent set.</summary>

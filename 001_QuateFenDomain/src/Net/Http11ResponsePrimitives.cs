@@ -186,7 +186,7 @@ namespace QuateFen.Domain.Net
                     }
                     // The limit is checked before copying. For example, with a limit of 1000 and
                     // 900 bytes read so far, a 200-byte chunk is refused.
-                    if (total + size > maxBodyBytes) throw new InvalidDataException("الرد أكبر من الحد المسموح");
+                    if (size > maxBodyBytes - total) throw new InvalidDataException("الرد أكبر من الحد المسموح");
                     CopyExact(s, dest, size, buf);
                     total += size;
                     var term = ReadLine(s);
