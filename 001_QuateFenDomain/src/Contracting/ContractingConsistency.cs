@@ -157,8 +157,9 @@ namespace QuateFen.Domain.Contracting
                 CcUnit unit;
                 unitsById.TryGetValue(contract.UnitId, out unit);
 
-                // A zero-amount line with zero paid counts as paid.
-                var shouldBePaid = l.PaidAmount >= l.Amount;
+                // A zero-amount line with zero paid counts as paid, and a line marked paid may fall
+                // short by up to Tolerance.
+                var shouldBePaid = l.PaidAmount + (l.IsPaid ? Tolerance : 0m) >= l.Amount;
                 // A cancelled line must not be marked paid whatever its amounts. Any other line
                 // needs IsPaid to match "paid covers amount" and Status Settled to match IsPaid,
                 // e.g. Amount 1000, Paid 1000, IsPaid true, Status Open is an error.

@@ -164,12 +164,9 @@ namespace QuateFen.Domain.Data
 
         private static int WeekKey(DateTime d)
         {
-            // ISO year-week key; close enough for "one per week" — exact ISO boundaries are not material here.
-            var cal = CultureInfo.InvariantCulture.Calendar;
-            // The year comes from the calendar date while the week is ISO-style, so late-December
-            // days can get week 1 of the wrong year. Keys stay unique per year*100+week but may
-            // collide near year ends.
-            return d.Year * 100 + cal.GetWeekOfYear(d, CalendarWeekRule.FirstFourDayWeek, DayOfWeek.Monday);
+            // ISO year-week key: the year is the ISO week's own year, so days near a year end
+            // share their week's key.
+            return ISOWeek.GetYear(d) * 100 + ISOWeek.GetWeekOfYear(d);
         }
     }
 
